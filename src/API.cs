@@ -252,18 +252,19 @@ namespace NetAppOntapAPI
                 case CounterClass.Snapshot:
                     return Pairs(xml, "name", "access-time");
                 default:
-                    var record = Records(xml).Select(r => Leaves(r)).FirstOrDefault(r =>
+                    var record = Records(xml).FirstOrDefault(r =>
                         uuid == null || r.Any(leaf => leaf.Key.EndsWith("uuid") && leaf.Value == uuid));
                     return record ?? throw new NaApiFailedException($"No {counterClass} record found");
             }
         }
 
         /// <summary>
-        /// The records of the reply's attributes-list.
+        /// The records of the reply's attributes-list, each as its leaves.
         /// </summary>
-        private static List<NaElement> Records(NaElement xml)
+        private static IEnumerable<Dictionary<string, string>> Records(NaElement xml)
         {
-            return xml.GetChildByName("attributes-list")?.GetChildren() ?? new List<NaElement>();
+            var records = xml.GetChildByName("attributes-list")?.GetChildren() ?? new List<NaElement>();
+            return records.Select(r => Leaves(r));
         }
 
         /// <summary>
@@ -285,7 +286,7 @@ namespace NetAppOntapAPI
         /// </summary>
         private static Dictionary<string, string> Pairs(NaElement xml, string key, string value)
         {
-            return Records(xml).Select(r => Leaves(r)).ToDictionary(r => r[key], r => r[value]);
+            return Records(xml).ToDictionary(r => r[key], r => r[value]);
         }
 
         #endregion
