@@ -292,9 +292,9 @@ namespace NetAppOntapAPI
             catch (Exception e)
             {
                 // NOTE this is a fallback since of some cases if a specific uuid is used to fetch details the filer is not able to find the uuid.
-                Log.Info("getting lun by uuid failed for '" + uuid + "'");
-                Log.Info($"Exception: {e}");
-                Log.Info("try to get all luns as fallback");
+                Log?.Info("getting lun by uuid failed for '" + uuid + "'");
+                Log?.Info($"Exception: {e}");
+                Log?.Info("try to get all luns as fallback");
                 //get all luns
                 var rootLunV2 = getLunCounterFallback(uuid);
                 counterLun = API.convertToDictionary(rootLunV2, API.CounterClass.Details);
@@ -501,7 +501,7 @@ namespace NetAppOntapAPI
         #region Connection
 
         /// <summary>
-        /// Method to open a connection to the filer, trying TLS v1.2 down to SSL 3.
+        /// Method to open a connection to the filer, trying TLS v1.2, then TLS v1.1; TLS v1.0 and SSL 3 are refused.
         /// </summary>
         private void Init()
         {
@@ -520,7 +520,7 @@ namespace NetAppOntapAPI
                 catch (NaAuthException e)
                 {
                     _runner = 0;
-                    Log.Error("Authentication failed: " + e.Message);
+                    Log?.Error("Authentication failed: " + e.Message);
                     throw;
                 }
                 catch (Exception e)
@@ -560,11 +560,8 @@ namespace NetAppOntapAPI
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11;
                     break;
                 case "Tls":
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
-                    break;
                 case "Ssl3":
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
-                    break;
+                    throw new NotSupportedException(_tls[_runner] + " is obsolete and not used");
                 default:
                     _filer.TransportType = NaServer.TRANSPORT_TYPE.HTTP;
                     break;
@@ -611,9 +608,9 @@ namespace NetAppOntapAPI
 
         private void LogVersionInfos()
         {
-            Log.Debug("Server: " + Info());
+            Log?.Debug("Server: " + Info());
             var apiVersion = getAPIVersion();
-            Log.Debug("API Version: " + apiVersion["major-version"] + "." + apiVersion["minor-version"]);
+            Log?.Debug("API Version: " + apiVersion["major-version"] + "." + apiVersion["minor-version"]);
             var systemVersion = getVersion();
             var generation = Utils.GetAs<int>(systemVersion, "generation");
             var major = Utils.GetAs<int>(systemVersion, "major");
@@ -621,7 +618,7 @@ namespace NetAppOntapAPI
             VersionGeneration = generation;
             VersionMajor = major;
             VersionMinor = minor;
-            Log.Debug($"System Version: {generation}.{major}.{minor}");
+            Log?.Debug($"System Version: {generation}.{major}.{minor}");
         }
 
         #endregion

@@ -39,6 +39,8 @@ namespace NetAppOntapAPI.Tests
         public void ConnectsAndTellsConnectionInfo()
         {
             Assert.Equal($"Port: {_port} TransportType: HTTP", _server.Info());
+            Logger noLog = null;
+            Assert.Equal(9, new NetAppServer(Settings(_port, "secret"), ref noLog).VersionGeneration);
         }
 
         [Fact]
@@ -154,6 +156,8 @@ namespace NetAppOntapAPI.Tests
         public void WrongPasswordThrowsAuthenticationError()
         {
             Assert.Throws<NaAuthException>(() => Connect(_port, "wrong"));
+            Logger noLog = null;
+            Assert.Throws<NaAuthException>(() => new NetAppServer(Settings(_port, "wrong"), ref noLog));
         }
 
         [Fact]
@@ -161,6 +165,7 @@ namespace NetAppOntapAPI.Tests
         {
             var e = Assert.Throws<Exception>(() => Connect(FreePort(), "secret"));
             Assert.Equal("Failed opening connection to Filer, check TLS settings", e.Message);
+            Assert.Equal(SecurityProtocolType.Tls11, ServicePointManager.SecurityProtocol);
         }
 
         [Fact]
@@ -173,7 +178,7 @@ namespace NetAppOntapAPI.Tests
         [Fact]
         public void LunIsFoundAmongAllWhenTheLookupByUuidFails()
         {
-            var log = new Logger(TextWriter.Null);
+            Logger log = null;
             var server = new LunLookupFails(Settings(_port, "secret"), ref log);
             Assert.Equal("5", server.getLunCounter("lun2-uuid")["read-ops"]);
         }
