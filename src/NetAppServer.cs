@@ -180,8 +180,8 @@ namespace NetAppOntapAPI
         public Dictionary<string, string> getNicCounter(string uuid)
         {
             //query performance api data
-            var counterAggrApiData = Invoke(API.GetPerfObj(API.NetAppObjects.Nic, uuid));
-            return API.convertToDictionary(counterAggrApiData, API.CounterClass.Instance);
+            var counterNicApiData = Invoke(API.GetPerfObj(API.NetAppObjects.Nic, uuid));
+            return API.convertToDictionary(counterNicApiData, API.CounterClass.Instance);
         }
 
         /// <summary>
@@ -296,8 +296,8 @@ namespace NetAppOntapAPI
                 Log?.Info($"Exception: {e}");
                 Log?.Info("try to get all luns as fallback");
                 //get all luns
-                var rootLunV2 = getLunCounterFallback(uuid);
-                counterLun = API.convertToDictionary(rootLunV2, API.CounterClass.Details);
+                var rootLunFallback = getLunCounterFallback(uuid);
+                counterLun = API.convertToDictionary(rootLunFallback, API.CounterClass.Details);
             }
 
             //query xml data
@@ -349,9 +349,9 @@ namespace NetAppOntapAPI
         /// <returns>Dictionary (oid, data pair) with attributes that represent lifs.</returns>
         public Dictionary<string, string> GetNetworkInterfaceInfo(string interfaceName)
         {
-            var counterVol = Invoke(API.GetNetworkInterfaces(interfaceName));
+            var counterInterface = Invoke(API.GetNetworkInterfaces(interfaceName));
             //parsing network interface api data
-            return API.convertToDictionary(counterVol, API.CounterClass.NetInterfacesInfo);
+            return API.convertToDictionary(counterInterface, API.CounterClass.NetInterfacesInfo);
         }
 
         /// <summary>
