@@ -467,7 +467,7 @@ namespace NetAppOntapAPI
         /// <param name="call">NaElement XML request.</param>
         /// <param name="listTag">XML tag for list, default: attributes-list.</param>
         /// <returns>XML response.</returns>
-        protected virtual NaElement Invoke(NaElement call, string listTag = "attributes-list")
+        protected virtual NaElement Invoke(NaElement call, string listTag = AttributesList)
         {
             NaElement retval = null;
             NaElement lastResult = null;
