@@ -612,13 +612,10 @@ namespace NetAppOntapAPI
             var apiVersion = getAPIVersion();
             Log?.Debug("API Version: " + apiVersion["major-version"] + "." + apiVersion["minor-version"]);
             var systemVersion = getVersion();
-            var generation = Utils.GetAs<int>(systemVersion, "generation");
-            var major = Utils.GetAs<int>(systemVersion, "major");
-            var minor = Utils.GetAs<int>(systemVersion, "minor");
-            VersionGeneration = generation;
-            VersionMajor = major;
-            VersionMinor = minor;
-            Log?.Debug($"System Version: {generation}.{major}.{minor}");
+            VersionGeneration = Utils.GetAs<int>(systemVersion, "generation");
+            VersionMajor = Utils.GetAs<int>(systemVersion, "major");
+            VersionMinor = Utils.GetAs<int>(systemVersion, "minor");
+            Log?.Debug($"System Version: {VersionGeneration}.{VersionMajor}.{VersionMinor}");
         }
 
         #endregion
